@@ -1,0 +1,123 @@
+using LibGit2Sharp;
+using CalreTia.Git.Core;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace CalreTia.Git
+{
+    /// <summary>
+    /// Caches one repository object per discovered root, shared across callers through Instance.
+    /// </summary>
+    public class GitRepositoryManager : IDisposable
+    {
+        private static readonly GitRepositoryManager _instance = new GitRepositoryManager();
+
+        public static GitRepositoryManager Instance => _instance;
+
+        private readonly SafeLazy<bool> _hasLocalGit;
+        private readonly ConcurrentDictionary<string, IGitRepository> _repositories;
+
+        public GitRepositoryManager()
+        {
+            // Whether a command-line git exists is probed once and reused for every lookup.
+            _hasLocalGit = new SafeLazy<bool>(LocGitRepository.HasGit);
+            _repositories = new ConcurrentDictionary<string, IGitRepository>();
+        }
+
+        /// <summary>
+        /// 刷新仓库
+        /// </summary>
+        public void Refresh(string path)
+        {
+            if (string.IsNullOrWhiteSpace(path))
+                return;
+
+            // Normalising separators makes the key match roots stored with forward slashes.
+            path = path.Replace(System.IO.Path.DirectorySeparatorChar, '/');
+            if (_repositories.TryGetValue(path, out var repository))
+            {
+                repository.Refresh();
+            }
+        }
+
+        /// <summary>
+        /// 查找根目录
+        /// </summary>
+        public string Discover(string path)
+        {
+            try
+            {
+                // Any failure is reported as null instead of an exception.
+                return _hasLocalGit.Value ? LocGitRepository.Discover(path) : Repository.Discover(path);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Returns null on any failure or when no repository contains the path. With useGit set but
+        /// no git installed, the library backend is used.
+        /// </summary>
+        public IGitRepository GetRepository(string path, bool useGit)
+        {
+
+            try
+            {
+                if (useGit && _hasLocalGit.Value)
+                {
+                    var root = LocGitRepository.Discover(path);
+                    if (root is not null)
+                    {
+                        // Two threads may both miss and build a repository; TryAdd keeps the first
+                        // and the loser is returned but not cached or disposed.
+                        if (!_repositories.TryGetValue(root, out var repo))
+                        {
+                            repo = new LocGitRepository(root);
+                            _repositories.TryAdd(root, repo);
+                        }
+                        return repo;
+                    }
+                }
+                else
+                {
+                    var root = Repository.Discover(path);
+                    if (root is not null)
+                    {
+                        if (!_repositories.TryGetValue(root, out var repo))
+                        {
+                            repo = CreateGit2Repository(root);
+                            _repositories.TryAdd(root, repo);
+                        }
+                        return repo;
+                    }
+                }
+
+            }
+            catch
+            {
+
+            }
+            return null;
+        }
+
+        private IGitRepository CreateGit2Repository(string root)
+        {
+            return new Git2Repository(new Repository(root));
+        }
+
+        public void Dispose()
+        {
+            // Only the library backend is disposable; command-line repositories hold no resources.
+            var disposables = _repositories.Values.OfType<IDisposable>();
+            foreach (var d in disposables)
+            {
+                d.Dispose();
+            }
+            _repositories.Clear();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GitLineCodeLens.Conventers
+{
+    /// <summary>
+    /// Holds only a shared instance.
+    /// </summary>
+    internal class MarkdownConverter
+    {
+
+        public static readonly MarkdownConverter Instance = new MarkdownConverter();
+    }
+}
