@@ -23,9 +23,9 @@ namespace CalreTia.Git
         public Git2Repository(Repository repository)
         {
             _repo = repository;
-            // The root is kept with forward slashes so it compares equal to paths normalised the
-            // same way in IsRepository and the manager's cache keys.
-            _root = repository.Info.WorkingDirectory.Replace(Path.DirectorySeparatorChar, '/');
+            // The root is kept with forward slashes and no trailing one, as git prints it, so it
+            // compares equal to roots normalised the same way in IsRepository.
+            _root = repository.Info.WorkingDirectory.Replace(Path.DirectorySeparatorChar, '/').TrimEnd('/');
             // Config, head and remote address are computed on first use and cached until Refresh
             // resets them.
             _config = new SafeLazy<GitConfig>(GitConfig);

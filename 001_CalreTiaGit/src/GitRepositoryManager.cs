@@ -36,7 +36,9 @@ namespace CalreTia.Git
 
             // Normalising separators makes the key match roots stored with forward slashes.
             path = path.Replace(System.IO.Path.DirectorySeparatorChar, '/');
-            if (_repositories.TryGetValue(path, out var repository))
+            // LibGit2Sharp repositories are cached under their .git folder, so the root is matched
+            // through each repository rather than by key.
+            foreach (var repository in _repositories.Values.Where(r => r.IsRepository(path)))
             {
                 repository.Refresh();
             }

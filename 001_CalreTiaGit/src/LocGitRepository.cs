@@ -176,7 +176,7 @@ namespace CalreTia.Git
             using (new TimeScope())
             {
                 var (status, text) = CommandFile("-P blame " + (ignoreTrimWhiteSpace ? "-w " : "")
-                    + "-p Head ", path);
+                    + "-p HEAD ", path);
 
                 if (status)
                 {
