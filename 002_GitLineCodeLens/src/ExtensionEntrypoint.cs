@@ -1,4 +1,5 @@
 using EnvDTE;
+using GitLineCodeLens.Enums;
 using GitLineCodeLens.Options;
 using GitLineCodeLens.Themes;
 using CalreTia.Git;
@@ -133,9 +134,9 @@ namespace GitLineCodeLens
                             }
                             // The old boolean maps to a trigger mode name: true becomes MouseHover
                             // and false becomes Ctrl.
-                            if (snapshot.InlineBlameTriggerMode.Value != (data.ShowDetail ? nameof(GitBlameTriggerMode.MouseHover) : nameof(GitBlameTriggerMode.Ctrl)))
+                            if (snapshot.InlineBlameTriggerMode.Value != (data.ShowDetail ? nameof(TriggerMode.MouseHover) : nameof(TriggerMode.Ctrl)))
                             {
-                                batch.WriteSetting(SettingDefinitions.InlineBlameTriggerMode, data.ShowDetail ? nameof(GitBlameTriggerMode.MouseHover) : nameof(GitBlameTriggerMode.Ctrl));
+                                batch.WriteSetting(SettingDefinitions.InlineBlameTriggerMode, data.ShowDetail ? nameof(TriggerMode.MouseHover) : nameof(TriggerMode.Ctrl));
                             }
                             if (snapshot.MarginBlameEnable.Value != data.ButtomSideDisplay)
                             {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using EnvDTE;
 using GitLineCodeLens.Models;
 using GitLineCodeLens.Options;
-using GitLineCodeLens.Options.DialogPageProvider;
+using static GitLineCodeLens.Options.DialogPageProvider;
 using GitLineCodeLens.Themes;
 using CalreTia.Git;
 using Microsoft.VisualStudio.PlatformUI;

@@ -277,9 +277,9 @@ namespace GitLineCodeLens
             return new GitLineHunk();
         }
 
-        public Task<(int lineNumber, string line)?> GetOldContentAsync(GitLineHunk hunk, int length)
+        public Task<(int lineNumber, string content)?> GetOldContentAsync(GitLineHunk hunk, int length)
         {
-            return Task.Run<(int lineNumber, string line)?>(() =>
+            return Task.Run<(int lineNumber, string content)?>(() =>
             {
                 try
                 {

@@ -155,7 +155,7 @@ namespace GitLineCodeLens
             return false;
         }
 
-        public static string TextFormat(GitLineHunk hunk, string format, string email)
+        public static string TextFormat(this GitLineHunk hunk, string format, string email)
         {
             // A hunk without an author gives an empty string for any format, including its literal
             // text.

@@ -43,7 +43,15 @@ namespace CalreTia.Git.Core
         /// <summary>
         /// "已忽略"
         /// </summary>
-        Ignored
+        Ignored,
+        /// <summary>
+        /// Status that could not be read.
+        /// </summary>
+        Unknown,
+        /// <summary>
+        /// The repository has no commit yet.
+        /// </summary>
+        NoHead
     }
 
     /// <summary>

@@ -34,8 +34,8 @@ namespace GitLineCodeLens.Options
             MarginBlameFormat = snapshot.MarginBlameFormat.Value;
             PersonalAccessToken = snapshot.PersonalAccessToken.Value;
             // Only the exact name "MouseHover" selects hover. Any other string, including a null
-            // or unknown one, selects KeyCombination.
-            InlineBlameTriggerMode = snapshot.InlineBlameTriggerMode.Value == nameof(TriggerMode.MouseHover) ? TriggerMode.MouseHover : TriggerMode.KeyCombination;
+            // or unknown one, selects Ctrl.
+            InlineBlameTriggerMode = snapshot.InlineBlameTriggerMode.Value == nameof(TriggerMode.MouseHover) ? TriggerMode.MouseHover : TriggerMode.Ctrl;
         }
 
         private bool _UseLocalGit;
@@ -161,6 +161,15 @@ namespace GitLineCodeLens.Options
             get => _MarginBlameFormat; set
             {
                 SetProperty(ref _MarginBlameFormat, value);
+            }
+        }
+
+        private bool _RecordLogsOpen;
+        public bool RecordLogsOpen
+        {
+            get => _RecordLogsOpen; set
+            {
+                SetProperty(ref _RecordLogsOpen, value);
             }
         }
 
