@@ -437,8 +437,8 @@ namespace GitLineCodeLens
         {
             var nt = DateTime.Now;
             var year = nt.Year - date.Year;
-            // Compares by day of year, so leap years can shift the boundary by a day.
-            return year - ((now.DayOfYear > date.DayOfYear) || (now.DayOfYear == date.DayOfYear && now.TimeOfDay >= date.TimeOfDay) ? 0 : 1);
+            // Subtracts one while the anniversary of date in now's year has not been reached.
+            return year - (date.AddYears(year) <= now ? 0 : 1);
         }
 
         private static System.Windows.Media.Color GetColor(ThemeResourceKey key)
