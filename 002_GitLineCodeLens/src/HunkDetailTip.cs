@@ -23,7 +23,6 @@ namespace GitLineCodeLens
         private readonly FrameworkElement _target;
         private readonly IWpfTextView _view;
         private readonly GitRepository _repository;
-        private readonly bool _hideOnLayoutChanged;
         private readonly HunkDetail _detail;
         private readonly Border _chrome;
         private readonly Popup _popup;
@@ -39,7 +38,6 @@ namespace GitLineCodeLens
             _target = target;
             _view = view;
             _repository = repository;
-            _hideOnLayoutChanged = hideOnLayoutChanged;
             _detail = new HunkDetail(view, this);
             _detail.ViewCommit += ViewCommit;
             _detail.ViewDiff += ViewDiff;
@@ -78,7 +76,7 @@ namespace GitLineCodeLens
             _target.MouseLeave += MouseLeave;
             _chrome.MouseLeave += MouseLeave;
             _view.VisualElement.PreviewKeyDown += ViewPreviewKeyDown;
-            if (_hideOnLayoutChanged)
+            if (hideOnLayoutChanged)
                 _view.LayoutChanged += ViewLayoutChanged;
         }
 

@@ -27,6 +27,9 @@ namespace GitLineCodeLens.Controllers
         /// </summary>
         private const int RefreshDelay = 500;
 
+        /// <summary>
+        /// One watcher per repository root, kept for the session; the timer debounces its events.
+        /// </summary>
         private readonly ConcurrentDictionary<string, (FileSystemWatcher Watcher, Timer Timer)> _watchers =
             new ConcurrentDictionary<string, (FileSystemWatcher, Timer)>(StringComparer.OrdinalIgnoreCase);
 
