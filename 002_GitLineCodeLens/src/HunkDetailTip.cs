@@ -56,6 +56,9 @@ namespace GitLineCodeLens
             _chrome.SetBinding(FrameworkElement.MarginProperty, Theme.Instance.ToolTipMargin.Binding);
             var hyperlink = new Style(typeof(Hyperlink));
             hyperlink.Setters.Add(new Setter(TextElement.ForegroundProperty, Theme.Instance.ToolTipHyperlinkText.Binding));
+            // A focused link would take keyboard focus out of the view (the popup is a window of its
+            // own): the view's focus loss then clears the line, hides the popup and cancels Prev/Next.
+            hyperlink.Setters.Add(new Setter(ContentElement.FocusableProperty, false));
             _chrome.Resources.Add(typeof(Hyperlink), hyperlink);
 
             _popup = new Popup
