@@ -193,11 +193,11 @@ namespace CalreTia.Git
         public string RemoteUrl => _remoteUrl.Value;
 
         /// <summary>
-        /// Reads the branch tip directly, so it throws when HEAD has no commit yet; through Head
-        /// the SafeLazy wrapper receives that exception.
+        /// Reads the branch tip; null when HEAD has no commit yet, as with the command line.
         /// </summary>
         public GitHead GetHead()
         {
+            if (_repo.Head.Tip is null) return null;
             GitHead git = new GitHead
             {
                 Author = new GitSignature()
@@ -250,8 +250,8 @@ namespace CalreTia.Git
             try
             {
                 FileStatus fileStatus = _repo.RetrieveStatus(path);
-                // Index and working-tree modifications both report Unmodified, and anything else,
-                // including combined flags, falls to the default.
+                // Combined flags fall to the default, where a change staged and then edited
+                // again still counts as Modified.
                 switch (fileStatus)
                 {
                     case FileStatus.Nonexistent:
@@ -259,9 +259,9 @@ namespace CalreTia.Git
                     case FileStatus.Unaltered:
                         return GitFileStatus.Unmodified;
                     case FileStatus.NewInIndex:
-                        return GitFileStatus.Untracked;
+                        return GitFileStatus.Added;
                     case FileStatus.ModifiedInIndex:
-                        return GitFileStatus.Unmodified;
+                        return GitFileStatus.Modified;
                     case FileStatus.DeletedFromIndex:
                         return GitFileStatus.Deleted;
                     case FileStatus.RenamedInIndex:
@@ -269,7 +269,7 @@ namespace CalreTia.Git
                     case FileStatus.NewInWorkdir:
                         return GitFileStatus.Untracked;
                     case FileStatus.ModifiedInWorkdir:
-                        return GitFileStatus.Unmodified;
+                        return GitFileStatus.Modified;
                     case FileStatus.DeletedFromWorkdir:
                         return GitFileStatus.Deleted;
                     case FileStatus.RenamedInWorkdir:
@@ -277,7 +277,8 @@ namespace CalreTia.Git
                     case FileStatus.Ignored:
                         return GitFileStatus.Ignored;
                     default:
-                        return GitFileStatus.Unmodified;
+                        return (fileStatus & (FileStatus.ModifiedInIndex | FileStatus.ModifiedInWorkdir)) != 0
+                            ? GitFileStatus.Modified : GitFileStatus.Unmodified;
                 }
             }
             catch

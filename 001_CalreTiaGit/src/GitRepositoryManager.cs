@@ -74,12 +74,11 @@ namespace CalreTia.Git
                     var root = LocGitRepository.Discover(path);
                     if (root is not null)
                     {
-                        // Two threads may both miss and build a repository; TryAdd keeps the first
-                        // and the loser is returned but not cached or disposed.
+                        // Two threads may both miss and build a repository; GetOrAdd keeps the
+                        // first, and both threads return it.
                         if (!_repositories.TryGetValue(root, out var repo))
                         {
-                            repo = new LocGitRepository(root);
-                            _repositories.TryAdd(root, repo);
+                            repo = _repositories.GetOrAdd(root, new LocGitRepository(root));
                         }
                         return repo;
                     }
@@ -91,8 +90,10 @@ namespace CalreTia.Git
                     {
                         if (!_repositories.TryGetValue(root, out var repo))
                         {
-                            repo = CreateGit2Repository(root);
-                            _repositories.TryAdd(root, repo);
+                            var created = CreateGit2Repository(root);
+                            repo = _repositories.GetOrAdd(root, created);
+                            // The thread that lost the race releases its native handles.
+                            if (repo != created) ((IDisposable)created).Dispose();
                         }
                         return repo;
                     }

@@ -142,12 +142,12 @@ namespace CalreTia.Git
 
         public GitFileStatus GetStatus(string path)
         {
-            // Only the first porcelain column, the index state, is read; a change only in the
-            // working tree has a space there and ends as Unmodified.
+            // The first porcelain column, the index state, is read; when it holds a space the
+            // change is only in the working tree, so the second column is read instead.
             var (status, text) = CommandFile("status --ignored -M --porcelain", path);
             if (status && !string.IsNullOrWhiteSpace(text))
             {
-                switch (text.Substring(0, 1))
+                switch (text.Substring(text[0] == ' ' ? 1 : 0, 1))
                 {
                     case "M":
                         return GitFileStatus.Modified;
@@ -331,7 +331,7 @@ namespace CalreTia.Git
                             else
                             {
                                 // Header lines are read in the fixed porcelain order: author, then
-                                // committer, summary, optional previous, filename.
+                                // committer, summary, optional previous or boundary, filename.
                                 blameLine.Author = Utilities.ReaderSignature(reader);
                                 blameLine.Committer = Utilities.ReaderSignature(reader);
                                 blameLine.Commit = new GitCommit(this)
@@ -350,6 +350,12 @@ namespace CalreTia.Git
                                     };
                                     // With a previous line present, the filename line comes one
                                     // line later.
+                                    tag = reader.ReadLine();
+                                }
+                                // A boundary commit, such as the root, has a "boundary" line
+                                // before the filename line.
+                                if (tag == "boundary")
+                                {
                                     tag = reader.ReadLine();
                                 }
 

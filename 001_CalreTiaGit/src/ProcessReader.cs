@@ -40,7 +40,9 @@ namespace CalreTia.Git
         private void ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             _errorBuilder.Append(e.Data);
-            _errorBuilder.Append('\n');
+            // A null Data marks end of stream and gets no newline, as in OutputDataReceived.
+            if (e.Data != null)
+                _errorBuilder.Append('\n');
         }
 
         /// <summary>

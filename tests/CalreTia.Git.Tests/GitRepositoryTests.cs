@@ -43,6 +43,9 @@ public class GitRepositoryTests
         Assert.Equal(first, hunks[1].Previous.SHA);
         Assert.Equal("a.txt", hunks[1].Previous.FileName);
         Assert.Null(hunks[0].Previous);
+        // The root commit's record carries a "boundary" line before its filename.
+        Assert.Equal("a.txt", hunks[0].Commit.FileName);
+        Assert.Equal("a.txt", hunks[1].Commit.FileName);
     }
 
     [Theory]
@@ -72,17 +75,33 @@ public class GitRepositoryTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void GetStatus_TellsUnmodifiedUntrackedAndIgnored(bool useGit)
+    public void GetStatus_TellsEachStateOfAFile(bool useGit)
     {
         using var repo = new TempRepository();
         repo.Write(".gitignore", "*.log\n");
         repo.Write("a.txt", "one\n");
-        repo.Commit("add a");
+        repo.Write("edited.txt", "one\n");
+        repo.Write("staged.txt", "one\n");
+        repo.Write("gone.txt", "one\n");
+        repo.Write("both.txt", "one\n");
+        repo.Commit("add files");
+        repo.Write("edited.txt", "two\n");
+        repo.Write("staged.txt", "two\n");
+        File.Delete(repo.Path("gone.txt"));
+        repo.Write("added.txt", "new\n");
+        repo.Write("both.txt", "two\n");
+        repo.Git("add", "staged.txt", "added.txt", "both.txt");
+        repo.Write("both.txt", "three\n");
         repo.Write("new.txt", "new\n");
         repo.Write("build.log", "log\n");
         var repository = Open(repo, "a.txt", useGit);
 
         Assert.Equal(GitFileStatus.Unmodified, repository.GetStatus("a.txt"));
+        Assert.Equal(GitFileStatus.Modified, repository.GetStatus("edited.txt"));
+        Assert.Equal(GitFileStatus.Modified, repository.GetStatus("staged.txt"));
+        Assert.Equal(GitFileStatus.Modified, repository.GetStatus("both.txt"));
+        Assert.Equal(GitFileStatus.Deleted, repository.GetStatus("gone.txt"));
+        Assert.Equal(GitFileStatus.Added, repository.GetStatus("added.txt"));
         Assert.Equal(GitFileStatus.Untracked, repository.GetStatus("new.txt"));
         Assert.Equal(GitFileStatus.Ignored, repository.GetStatus("build.log"));
     }
@@ -111,6 +130,18 @@ public class GitRepositoryTests
         repo.Git("remote", "add", "origin", "https://example.com/team/project.git");
         repository.Refresh();
         Assert.Equal("https://example.com/team/project.git", repository.RemoteUrl);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void Head_IsNullBeforeTheFirstCommit(bool useGit)
+    {
+        using var repo = new TempRepository();
+        repo.Write("a.txt", "one\n");
+        var repository = Open(repo, "a.txt", useGit);
+
+        Assert.Null(repository.Head);
     }
 
     [Theory]
