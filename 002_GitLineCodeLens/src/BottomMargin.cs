@@ -195,11 +195,11 @@ namespace GitLineCodeLens
             var cur = _view.Selection.ActivePoint.Position;
             var line = _view.TextSnapshot.GetLineFromPosition(cur);
             var currentText = line.GetText();
-            // Clearing here does not stop the method; the later branches still decide whether the
-            // text is shown.
+            // A file whose repository is not loaded shows nothing, as in the inline lens.
             if (!_repository.Loaded)
             {
                 Clear();
+                return;
             }
 
             // A null hunk is taken as an uncommitted line; the format also gets the current email.

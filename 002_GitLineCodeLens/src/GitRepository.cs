@@ -323,8 +323,9 @@ namespace GitLineCodeLens
                 foreach (Difference item in diff.Differences)
                 {
                     // Only a difference whose right range covers the whole block from line to
-                    // line+length-1 applies. For line 5 and length 3, it must cover lines 5 to 7.
-                    if (item.Right.Start <= line && item.Right.End >= (line + length - 1))
+                    // line+length-1 applies. For line 5 and length 3, it must cover lines 5 to 7,
+                    // so its exclusive End is at least 8.
+                    if (item.Right.Start <= line && item.Right.End >= (line + length))
                     {
                         // An Add means these lines did not exist on the left, so there is no
                         // earlier text to return.

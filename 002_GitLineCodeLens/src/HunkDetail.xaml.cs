@@ -223,6 +223,11 @@ namespace GitLineCodeLens
                     content = consentResult.Value.content;
                     lineNumber = consentResult.Value.lineNumber;
                 }
+                // A newer refresh may have started while the old content was read.
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return;
+                }
             }
             _model.DiffVisibility.Value = (!string.IsNullOrEmpty(content) || item.HasNext) ? Visibility.Visible : Visibility.Collapsed;
             _leftText = content;

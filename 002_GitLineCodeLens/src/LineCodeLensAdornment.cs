@@ -264,7 +264,9 @@ namespace GitLineCodeLens
             }
             else
             {
-                var prevLine = _view.GetLineEndBounds(_model.LineNumber - 1);
+                // The neighbour lines are clamped into the file, so the first and last lines
+                // read their own bounds and the checks below reject them.
+                var prevLine = _view.GetLineEndBounds(Math.Max(_model.LineNumber - 1, 0));
 
                 if (lineRight0 > prevLine.Right)
                 {
@@ -273,14 +275,14 @@ namespace GitLineCodeLens
                 }
 
                 if (_view.ViewportLeft + _view.ViewportWidth >= prevLine.Right + size.Width + space2 &&
-                    _model.LineNumber - 1 > 1)
+                    _model.LineNumber - 1 >= 0)
                 {
                     Canvas.SetTop(_codeLens, prevLine.Top);
                     Canvas.SetLeft(_codeLens, _view.ViewportLeft + _view.ViewportWidth - size.Width);
                 }
                 else
                 {
-                    var nextLine = _view.GetLineEndBounds(_model.LineNumber + 1);
+                    var nextLine = _view.GetLineEndBounds(Math.Min(_model.LineNumber + 1, _view.TextSnapshot.LineCount - 1));
 
                     if (lineRight6 > nextLine.Right)
                     {
@@ -289,7 +291,7 @@ namespace GitLineCodeLens
                     }
 
                     if (_view.ViewportLeft + _view.ViewportWidth >= nextLine.Right + size.Width + space2
-                        && _model.LineNumber + 1 <= _view.VisualSnapshot.LineCount)
+                        && _model.LineNumber + 1 < _view.VisualSnapshot.LineCount)
                     {
                         Canvas.SetTop(_codeLens, nextLine.Top);
                         Canvas.SetLeft(_codeLens, _view.ViewportLeft + _view.ViewportWidth - size.Width);

@@ -95,6 +95,11 @@ namespace GitLineCodeLens
                 {
                     using (var writer = GetWriter())
                     {
+                        // A file that cannot be opened keeps the lines queued for the next tick.
+                        if (writer == null)
+                        {
+                            return;
+                        }
                         while(_queue.IsEmpty == false)
                         {
                             if(_queue.TryDequeue(out string msg))

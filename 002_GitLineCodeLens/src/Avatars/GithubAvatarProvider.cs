@@ -19,10 +19,11 @@ namespace GitLineCodeLens.Avatars
     {
         private readonly HttpClient _client;
         /// <summary>
-        /// Captures owner and repository from a GitHub remote URL; the lazy repo group stops before
-        /// a trailing ".git" or at the end, so "github.com/a/b.git" gives "a" and "b".
+        /// Captures owner and repository from a GitHub remote URL, HTTPS or SSH; the lazy repo group
+        /// stops before a trailing ".git" or at the end, so "github.com/a/b.git" and
+        /// "git@github.com:a/b.git" give "a" and "b".
         /// </summary>
-        private static readonly Regex _githubRegex = new Regex(@"github\.com/([^/]+)/([^/]+?)(?:\.git|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex _githubRegex = new Regex(@"github\.com[/:]([^/]+)/([^/]+?)(?:\.git|$)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         /// <summary>
         /// Matches the local part of a noreply address, either "name" or "12345+name"; group 1 is
         /// the optional numeric id, group 2 a username of 1 to 39 letters, digits or hyphens.

@@ -255,26 +255,34 @@ namespace GitLineCodeLens.Core
                 var url = match.Result("$1");
                 Hyperlink hyperlink = null;
                 // A web address is used as the link target directly; anything else containing @ is
-                // treated as an e-mail address behind a mailto: link.
+                // treated as an e-mail address behind a mailto: link. Text that makes no valid
+                // address is kept as plain text.
+                Uri uri;
                 if (url.StartsWith("http:", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https:", StringComparison.OrdinalIgnoreCase))
                 {
-                    hyperlink = new Hyperlink(new Run(url))
-                    {
-                        NavigateUri = new Uri(url)
-                    };
+                    if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+                        hyperlink = new Hyperlink(new Run(url))
+                        {
+                            NavigateUri = uri
+                        };
                 }
                 else if (url.Contains("@"))
                 {
-                    hyperlink = new Hyperlink(new Run(url))
-                    {
-                        NavigateUri = new Uri("mailto:" + url)
-                    };
+                    if (Uri.TryCreate("mailto:" + url, UriKind.Absolute, out uri))
+                        hyperlink = new Hyperlink(new Run(url))
+                        {
+                            NavigateUri = uri
+                        };
                 }
 
                 if (hyperlink != null)
                 {
                     hyperlink.Click += HyperlinkClick;
                     span.Inlines.Add(hyperlink);
+                }
+                else
+                {
+                    span.Inlines.Add(new Run(match.Value));
                 }
             }
             if (i < text.Length)

@@ -58,13 +58,14 @@ namespace GitLineCodeLens.Extensions
         }
 
         /// <summary>
-        /// Takes the value's bytes in memory order. On a little-endian machine 0x11223344 gives
-        /// bytes 44 33 22 11, so A=0x11, R=0x22, G=0x33, B=0x44.
+        /// Takes the value's bytes in memory order, red in the lowest byte as the theme stores
+        /// them. On a little-endian machine 0x11223344 gives bytes 44 33 22 11, so R=0x44,
+        /// G=0x33, B=0x22, A=0x11.
         /// </summary>
         private static Color ToColor(uint rgba)
         {
             byte[] abgr = BitConverter.GetBytes(rgba);
-            return Color.FromArgb(abgr[3], abgr[2], abgr[1], abgr[0]);
+            return Color.FromArgb(abgr[3], abgr[0], abgr[1], abgr[2]);
         }
 
         /// <summary>
@@ -131,11 +132,12 @@ namespace GitLineCodeLens.Extensions
                         HttpResponseMessage response = await client.SendAsync(request);
 
                         // The caller owns and must dispose the returned response. Failed responses
-                        // are not disposed here.
+                        // are disposed here.
                         if (response.IsSuccessStatusCode)
                         {
                             return response;
                         }
+                        response.Dispose();
 
                         if (Utilities.BreakStatus(response.StatusCode))
                             return null;
