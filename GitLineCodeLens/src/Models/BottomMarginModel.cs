@@ -1,5 +1,5 @@
 using GitLineCodeLens.Properties;
-using GitLineCodeLens.Conventers;
+using GitLineCodeLens.Converters;
 using System.Runtime.CompilerServices;
 
 namespace GitLineCodeLens.Models

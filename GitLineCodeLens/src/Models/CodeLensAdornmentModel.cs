@@ -1,4 +1,4 @@
-using GitLineCodeLens.Conventers;
+using GitLineCodeLens.Converters;
 using GitLineCodeLens.Properties;
 using System.Runtime.CompilerServices;
 using System.Windows;

@@ -1,4 +1,4 @@
-using GitLineCodeLens.Conventers;
+using GitLineCodeLens.Converters;
 using GitLineCodeLens.Models;
 using System;
 using System.Windows.Media;

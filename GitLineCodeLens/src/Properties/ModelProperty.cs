@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Data;
-using GitLineCodeLens.Conventers;
+using GitLineCodeLens.Converters;
 using GitLineCodeLens.Models;
 
 

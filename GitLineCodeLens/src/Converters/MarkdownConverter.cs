@@ -1,4 +1,4 @@
-namespace GitLineCodeLens.Conventers
+namespace GitLineCodeLens.Converters
 {
     /// <summary>
     /// Holds only a shared instance.

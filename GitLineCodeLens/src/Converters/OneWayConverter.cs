@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Data;
 
 
-namespace GitLineCodeLens.Conventers
+namespace GitLineCodeLens.Converters
 {
     internal class OneWayConverter : IValueConverter
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace GitLineCodeLens.Conventers
+namespace GitLineCodeLens.Converters
 {
     internal interface IModelPropertyConverter
     {

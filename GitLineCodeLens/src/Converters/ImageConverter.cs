@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 
 
-namespace GitLineCodeLens.Conventers
+namespace GitLineCodeLens.Converters
 {
     /// <summary>
     /// Turns image bytes into a bitmap; anything other than a byte array gives null.
