@@ -79,7 +79,7 @@ namespace GitLineCodeLens
             _codeLens.LineSpace = _view.Options.GetLineSpacing();
             _view.Options.OptionChanged += OptionChanged;
 
-            _lineLayer.LayoutUpdated += LineAdornentLayoutUpdated;
+            _lineLayer.LayoutUpdated += LineAdornmentLayoutUpdated;
             _view.Closed += Closed;
         }
 
@@ -103,7 +103,7 @@ namespace GitLineCodeLens
             _lineLayer?.Dispose();
         }
 
-        private void LineAdornentLayoutUpdated(object sender, EventArgs e)
+        private void LineAdornmentLayoutUpdated(object sender, EventArgs e)
         {
             UpdatePosition();
         }
@@ -244,13 +244,13 @@ namespace GitLineCodeLens
 
             // Right edges of the other line adornments on the caret line, the line above and the
             // line below, so the lens is placed after them rather than over them.
-            var (lineRight3, lineRight0, lineRight6) = _lineLayer.GetLayerRight3(_model.LineNumber);
+            var (lineRight, prevLineRight, nextLineRight) = _lineLayer.GetLayerRights(_model.LineNumber);
 
             // When another adornment reaches past the text, the line is widened to cover it and
             // the gap shrinks from 62 to 31.
-            if (lineRight3 > line.Right)
+            if (lineRight > line.Right)
             {
-                line.Width += lineRight3 - line.Right;
+                line.Width += lineRight - line.Right;
                 space1 = 31;
             }
 
@@ -268,9 +268,9 @@ namespace GitLineCodeLens
                 // read their own bounds and the checks below reject them.
                 var prevLine = _view.GetLineEndBounds(Math.Max(_model.LineNumber - 1, 0));
 
-                if (lineRight0 > prevLine.Right)
+                if (prevLineRight > prevLine.Right)
                 {
-                    prevLine.Width += lineRight0 - prevLine.Right;
+                    prevLine.Width += prevLineRight - prevLine.Right;
                     space1 = 31;
                 }
 
@@ -284,9 +284,9 @@ namespace GitLineCodeLens
                 {
                     var nextLine = _view.GetLineEndBounds(Math.Min(_model.LineNumber + 1, _view.TextSnapshot.LineCount - 1));
 
-                    if (lineRight6 > nextLine.Right)
+                    if (nextLineRight > nextLine.Right)
                     {
-                        nextLine.Width += lineRight6 - nextLine.Right;
+                        nextLine.Width += nextLineRight - nextLine.Right;
                         space1 = 31;
                     }
 

@@ -142,44 +142,44 @@ namespace GitLineCodeLens.Core
         /// above and the line below, in that order. A line with no adornment of positive width
         /// keeps double.MinValue, so callers must treat that as nothing there.
         /// </summary>
-        public (double, double, double) GetLayerRight3(int lineNumber)
+        public (double lineRight, double prevLineRight, double nextLineRight) GetLayerRights(int lineNumber)
         { 
-            var r = double.MinValue;
-            var r1 = double.MinValue;
-            var r2 = double.MinValue;
+            var lineRight = double.MinValue;
+            var prevLineRight = double.MinValue;
+            var nextLineRight = double.MinValue;
             foreach (IAdornmentLayerElement element in this.Elements)
             {
                 if (element.Behavior == AdornmentPositioningBehavior.TextRelative && element.VisualSpan.HasValue)
                 {
-                    var num = this._view.TextSnapshot.GetLineNumberFromPosition(element.VisualSpan.Value.End);
+                    var elementLine = this._view.TextSnapshot.GetLineNumberFromPosition(element.VisualSpan.Value.End);
                     // Only the line whose visual span ends on lineNumber or a direct neighbour
                     // counts; for lineNumber 10 that is lines 9 to 11.
-                    if (num >= lineNumber - 1 && num <= lineNumber + 1)
+                    if (elementLine >= lineNumber - 1 && elementLine <= lineNumber + 1)
                     {
-                        var d = Canvas.GetLeft(element.Adornment);
+                        var left = Canvas.GetLeft(element.Adornment);
                         var totalSize = Utilities.CalculateTotalSize(element.Adornment);
                         if (totalSize.Width > 0.0)
                         {
                             // Right edge is Canvas left plus measured width; an adornment at left
                             // 120 and 80 wide ends at 200.
-                            var r4 = d + totalSize.Width;
-                            if (num == lineNumber)
+                            var right = left + totalSize.Width;
+                            if (elementLine == lineNumber)
                             {
-                                if (r < r4)
-                                    r = r4;
+                                if (lineRight < right)
+                                    lineRight = right;
                             }
-                            else if (num == lineNumber - 1)
+                            else if (elementLine == lineNumber - 1)
                             {
-                                if (r1 < r4)
-                                    r1 = r4;
+                                if (prevLineRight < right)
+                                    prevLineRight = right;
                             }
-                            else if (num == lineNumber + 1 && r2 < r4)
-                                r2 = r4;
+                            else if (elementLine == lineNumber + 1 && nextLineRight < right)
+                                nextLineRight = right;
                         }
                     }
                 }
             }
-            return (r, r1, r2);
+            return (lineRight, prevLineRight, nextLineRight);
         }
     }
 }

@@ -22,11 +22,12 @@ namespace GitLineCodeLens.Core
     {
         event EventHandler LayoutUpdated;
 
-        /// <summary>
-        /// Returns left, middle and right horizontal positions for the given line.
-        /// </summary>
         IEnumerable<IAdornmentLayerElement> Elements { get; }
 
-        (double left, double middle, double right) GetLayerRight3(int lineNumber);
+        /// <summary>
+        /// Returns the right edges of the adornments on the given line, the line above and the
+        /// line below.
+        /// </summary>
+        (double lineRight, double prevLineRight, double nextLineRight) GetLayerRights(int lineNumber);
     }
 }
