@@ -56,7 +56,7 @@ namespace GitLineCodeLens
             // hovering an empty margin opens nothing.
             _tip = new HunkDetailTip(_marginControl, _view, _repository, false)
             {
-                IsEnabed = false,
+                IsEnabled = false,
                 IsHoverShow = true,
                 CustomPopupPlacementCallback = CustomPopupPlacementCallback
             };
@@ -190,7 +190,7 @@ namespace GitLineCodeLens
         {
             // The tip is reset first, so a tip from the previous line never stays open over new
             // text.
-            _tip.IsEnabed = false;
+            _tip.IsEnabled = false;
             _tip.Hide();
             var cur = _view.Selection.ActivePoint.Position;
             var line = _view.TextSnapshot.GetLineFromPosition(cur);
@@ -213,7 +213,7 @@ namespace GitLineCodeLens
             {
                 if (hunk.Commit != null)
                 {
-                    _tip.IsEnabed = true;
+                    _tip.IsEnabled = true;
                     _tip.InitHunk(hunk, currentText);
                     _marginControl.Text = currentTextLine;
                     _marginControl.Visibility = Visibility.Visible;
@@ -225,7 +225,7 @@ namespace GitLineCodeLens
                 Clear();
                 return;
             }
-            _tip.IsEnabed = false;
+            _tip.IsEnabled = false;
 
             if (Utilities.Options.HideUncommitInformation)
             {
@@ -239,7 +239,7 @@ namespace GitLineCodeLens
 
         private void Clear()
         {
-            _tip.IsEnabed = false;
+            _tip.IsEnabled = false;
 
             _marginControl.Text = "";
             _marginControl.Visibility = Visibility.Collapsed;

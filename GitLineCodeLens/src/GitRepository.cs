@@ -506,7 +506,7 @@ namespace GitLineCodeLens
             return (start, end);
         }
 
-        public Task<List<GitLineHunk>> GetPrevHuckAsync(GitLineHunk lineHunk, int oldLineNumber, int length = 1)
+        public Task<List<GitLineHunk>> GetPrevHunksAsync(GitLineHunk lineHunk, int oldLineNumber, int length = 1)
         {
             return Task.Run(() =>
             {

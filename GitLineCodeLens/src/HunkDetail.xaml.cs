@@ -217,11 +217,11 @@ namespace GitLineCodeLens
             }
             else
             {
-                var consentResult = await repository.GetOldContentAsync(_currentHunk, Utilities.LineCount(_rightText));
-                if (consentResult != null)
+                var oldContent = await repository.GetOldContentAsync(_currentHunk, Utilities.LineCount(_rightText));
+                if (oldContent != null)
                 {
-                    content = consentResult.Value.content;
-                    lineNumber = consentResult.Value.lineNumber;
+                    content = oldContent.Value.content;
+                    lineNumber = oldContent.Value.lineNumber;
                 }
                 // A newer refresh may have started while the old content was read.
                 if (cancellationToken.IsCancellationRequested)
@@ -241,12 +241,12 @@ namespace GitLineCodeLens
             {
                 // Previous hunks are looked up only when the old content was located by line
                 // number and the commit has a parent.
-                var prevHucks = lineNumber >= 0 && _currentHunk?.Previous != null ?
-                    await repository.GetPrevHuckAsync(_currentHunk, lineNumber, Utilities.LineCount(content))
+                var prevHunks = lineNumber >= 0 && _currentHunk?.Previous != null ?
+                    await repository.GetPrevHunksAsync(_currentHunk, lineNumber, Utilities.LineCount(content))
                     : null;
-                if (prevHucks?.Count > 0)
+                if (prevHunks?.Count > 0)
                 {
-                    _cache.UpdatePrev(item, prevHucks, content);
+                    _cache.UpdatePrev(item, prevHunks, content);
                 }
                 else
                 {
@@ -404,17 +404,17 @@ namespace GitLineCodeLens
 
         (int top, int count)? GetRightMarginPosition(int index)
         {
-            // PrevHunks are laid out top to bottom in order, each taking LineConut rows, so a row
+            // PrevHunks are laid out top to bottom in order, each taking LineCount rows, so a row
             // index falls in the hunk whose cumulative range [total, total + count) contains it.
             // With counts 2 and 3, index 3 gives (2, 3).
             var total = 0;
             var item = _cache.Get(_currentHunk);
             foreach (var prev in item.PrevHunks)
             {
-                var itemCount = prev.LineConut;
+                var itemCount = prev.LineCount;
                 if (total <= index && index < total + itemCount)
                 {
-                    return (total, prev.LineConut);
+                    return (total, prev.LineCount);
                 }
                 total += itemCount;
             }
@@ -557,7 +557,7 @@ namespace GitLineCodeLens
                         if (leftIndex <= it.Before.Left.Start)
                         {
                             var span = diff.LeftDecomposition.GetSpanInOriginal(it.Before.Left);
-                            MutiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true);
+                            MultiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true);
                             leftIndex = it.Before.Left.End;
                         }
                     }
@@ -566,7 +566,7 @@ namespace GitLineCodeLens
                         if (rightIndex <= it.Before.Right.Start)
                         {
                             var span = diff.RightDecomposition.GetSpanInOriginal(it.Before.Right);
-                            MutiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), true);
+                            MultiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), true);
                             rightIndex = it.Before.Right.End;
                         }
                     }
@@ -590,13 +590,13 @@ namespace GitLineCodeLens
                 if (!it.Left.IsEmpty)
                 {
                     var span = diff.LeftDecomposition.GetSpanInOriginal(it.Left);
-                    MutiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true, true);
+                    MultiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true, true);
                     leftIndex = it.Left.End;
                 }
                 if (!it.Right.IsEmpty)
                 {
                     var span = diff.RightDecomposition.GetSpanInOriginal(it.Right);
-                    MutiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), false, true);
+                    MultiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), false, true);
                     rightIndex = it.Right.End;
                 }
                 if (it.After != null)
@@ -604,13 +604,13 @@ namespace GitLineCodeLens
                     if (!it.After.Left.IsEmpty)
                     {
                         var span = diff.LeftDecomposition.GetSpanInOriginal(it.After.Left);
-                        MutiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true);
+                        MultiInlineAdd(LeftContent.Inlines, leftText.Substring(span.Start, span.Length), true);
                         leftIndex = it.After.Left.End;
                     }
                     if (!it.After.Right.IsEmpty)
                     {
                         var span = diff.RightDecomposition.GetSpanInOriginal(it.After.Right);
-                        MutiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), true);
+                        MultiInlineAdd(RightContent.Inlines, rightText.Substring(span.Start, span.Length), true);
                         rightIndex = it.After.Right.End;
                     }
                 }
@@ -619,12 +619,12 @@ namespace GitLineCodeLens
             // when both sides are identical.
             if (!diff.Any())
             {
-                MutiInlineAdd(LeftContent.Inlines, leftText, true);
-                MutiInlineAdd(RightContent.Inlines, rightText, true);
+                MultiInlineAdd(LeftContent.Inlines, leftText, true);
+                MultiInlineAdd(RightContent.Inlines, rightText, true);
             }
         }
 
-        private void MutiInlineAdd(InlineCollection inlines, string text, bool left = true, bool needBorder = false)
+        private void MultiInlineAdd(InlineCollection inlines, string text, bool left = true, bool needBorder = false)
         {
             var sb = new StringBuilder();
             foreach (var it in text)
@@ -841,7 +841,7 @@ namespace GitLineCodeLens
                     var total = 0;
                     foreach (var prev in item.PrevHunks)
                     {
-                        var itemCount = prev.LineConut;
+                        var itemCount = prev.LineCount;
                         if (total <= index && index < total + itemCount)
                         {
                             SetHunk(prev.Hunk, prev.Content);

@@ -28,7 +28,7 @@ namespace GitLineCodeLens
         private readonly Popup _popup;
         private readonly DispatcherTimer _openTimer;
         private readonly DispatcherTimer _closeTimer;
-        private bool _isEnabed;
+        private bool _isEnabled;
 
         /// <param name="hideOnLayoutChanged">True when the target moves with the text (the inline
         /// lens): scrolling or editing the view then closes the popup, which would otherwise stay
@@ -86,12 +86,12 @@ namespace GitLineCodeLens
         /// <summary>
         /// The popup opens only while this is true; turning it off closes it.
         /// </summary>
-        public bool IsEnabed
+        public bool IsEnabled
         {
-            get => _isEnabed;
+            get => _isEnabled;
             set
             {
-                _isEnabed = value;
+                _isEnabled = value;
                 if (!value)
                     Hide();
             }
@@ -132,7 +132,7 @@ namespace GitLineCodeLens
         private void Open()
         {
             _openTimer.Stop();
-            if (!_isEnabed || _popup.IsOpen)
+            if (!_isEnabled || _popup.IsOpen)
                 return;
             int maxWidth = Theme.Instance.MaxWidth;
             _chrome.MaxWidth = maxWidth > 0 ? maxWidth : double.PositiveInfinity;

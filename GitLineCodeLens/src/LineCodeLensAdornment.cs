@@ -42,7 +42,7 @@ namespace GitLineCodeLens
             _codeLens = new CodeLensAdornmentControl(_view);
             _tip = new HunkDetailTip(_codeLens, view, _repository, true)
             {
-                IsEnabed = false,
+                IsEnabled = false,
                 IsHoverShow = Utilities.Options.InlineBlameTriggerMode == TriggerMode.MouseHover,
                 CustomPopupPlacementCallback = CustomPopupPlacementCallback
             };
@@ -199,7 +199,7 @@ namespace GitLineCodeLens
                 // committed.
                 if (hunk.Commit != null)
                 {
-                    _tip.IsEnabed = true;
+                    _tip.IsEnabled = true;
                     DrawText(Utilities.TextFormat(hunk, Utilities.Options.InlineBlameFormat, _repository.CurrentEmail));
                     _tip.InitHunk(hunk, line);
                     _codeLens.CurrentHunk = hunk;
@@ -213,7 +213,7 @@ namespace GitLineCodeLens
             else
             {
                 _codeLens.CurrentHunk = null;
-                _tip.IsEnabed = false;
+                _tip.IsEnabled = false;
                 // Uncommitted lines show a fixed label with no avatar and no tooltip unless the
                 // user chose to hide them.
                 if (Utilities.Options.HideUncommitInformation)
@@ -344,7 +344,7 @@ namespace GitLineCodeLens
 
         private void ClearAll()
         {
-            _tip.IsEnabed = false;
+            _tip.IsEnabled = false;
             _tip.Hide();
             _codeLens.ClearAll();
             _layer.RemoveAllAdornments();

@@ -49,7 +49,7 @@ public class HunkDetailCacheTests
         Assert.True(item.HasManyPrev);
         Assert.False(item.HasPrev);
         Assert.Equal(new[] { "l1\nl2", "l3" }, item.PrevHunks.Select(p => p.Content));
-        Assert.Equal(new[] { 2, 1 }, item.PrevHunks.Select(p => p.LineConut));
+        Assert.Equal(new[] { 2, 1 }, item.PrevHunks.Select(p => p.LineCount));
         Assert.Same(item, cache.Get(b).NextItem);
         Assert.Equal("l1\nl2\nl3", cache.GetPrevContent(item));
 

@@ -111,7 +111,7 @@ namespace GitLineCodeLens.Controls {
     }
 
     class HunkDetailItem {
-        int? _conut;
+        int? _count;
 
         /// <summary>
         /// HasPrev is true only for exactly one earlier item. Two or more count as HasManyPrev.
@@ -134,7 +134,7 @@ namespace GitLineCodeLens.Controls {
         /// The line count is worked out once and cached, so changing Content afterwards does not
         /// update it.
         /// </summary>
-        public int LineConut => _conut ?? (_conut = Utilities.LineCount(Content)).Value;
+        public int LineCount => _count ?? (_count = Utilities.LineCount(Content)).Value;
 
         public GitLineHunk Hunk { get; set; }
     }
