@@ -64,13 +64,13 @@ namespace GitLineCodeLens
 
         }
 
-        private void LineUpdated(LineActions obj)
+        private void LineUpdated(LineActions action)
         {
             // Events still arrive while the option is off and are dropped here, because the
             // subscriptions stay in place for the margin's whole life.
             if (!_enabled) return;
 
-            if (obj == LineActions.Clear)
+            if (action == LineActions.Clear)
             {
                 Clear();
 

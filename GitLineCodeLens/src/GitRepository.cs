@@ -269,10 +269,10 @@ namespace GitLineCodeLens
             // Blame line numbers are 1-based, while lineNumber is a 0-based line index in the tip
             // text. Null means blame is unavailable. An empty hunk means blame has no entry for
             // that line.
-            GitLineHunk lines = _blameHunks.Value.FirstOrDefault(r => r.LineNumber == lineNumber + 1);
-            if (lines != null)
+            GitLineHunk hunk = _blameHunks.Value.FirstOrDefault(r => r.LineNumber == lineNumber + 1);
+            if (hunk != null)
             {
-                return lines;
+                return hunk;
             }
             return new GitLineHunk();
         }
@@ -286,14 +286,14 @@ namespace GitLineCodeLens
                     using (new TimeScope())
                     {
                         // A null hunk or a non-positive length means there is nothing to look up.
-                        // A hunk without Previous has no older version, so rightText stays null
+                        // A hunk without Previous has no older version, so previousText stays null
                         // and the result is null.
                         if (hunk == null || length <= 0) return null;
-                        string leftText = Repo.GetContent(hunk.Commit.FileName, hunk.Commit.SHA, Encoding);
-                        string rightText = (hunk.Previous == null ? null : Repo.GetContent(hunk.Previous.FileName, hunk.Previous.SHA, Encoding));
-                        if (leftText != null && rightText != null)
+                        string commitText = Repo.GetContent(hunk.Commit.FileName, hunk.Commit.SHA, Encoding);
+                        string previousText = (hunk.Previous == null ? null : Repo.GetContent(hunk.Previous.FileName, hunk.Previous.SHA, Encoding));
+                        if (commitText != null && previousText != null)
                         {
-                            (int, string)? result = GetLeftLine(rightText, leftText, hunk, length);
+                            (int, string)? result = GetLeftLine(previousText, commitText, hunk, length);
                             if (result != null)
                             {
                                 // Converts the 0-based result to a 1-based line number. For
@@ -375,17 +375,17 @@ namespace GitLineCodeLens
 
             List<Span> leftLines = Utilities.GetLineSpans(leftText);
             List<Span> rightLines = Utilities.GetLineSpans(rightText);
-            int lenth = 0;
+            int rangeLength = 0;
             // Sums the character lengths of the requested lines, stopping at the end of the text
             // if length runs past it.
             for (int i = line; i < (line + length) && i < rightLines.Count; i++)
             {
-                lenth += rightLines[i].Length;
+                rangeLength += rightLines[i].Length;
             }
             // Throws if line is past the last line. The catch in GetOldContentAsync absorbs that
             // and turns it into a null result.
             Span rightLine = rightLines[line];
-            Span rightLineSpan = new Span(rightLine.Start, lenth);
+            Span rightLineSpan = new Span(rightLine.Start, rangeLength);
             IHierarchicalDifferenceCollection diff = TextDifferencingService.DiffStrings(leftText, rightText,
                 new StringDifferenceOptions
                 {
@@ -453,13 +453,13 @@ namespace GitLineCodeLens
             }
             if (end != -1)
             {
-                int length1 = 0;
+                int matchLength = 0;
                 for (int i = start; i <= end; i++)
                 {
-                    length1 += leftLines[i].Length;
+                    matchLength += leftLines[i].Length;
                 }
                 // Joins the left lines from start to end and trims one trailing newline.
-                return (start, Utilities.TrimOne(leftText.Substring(leftLines[start].Start, length1), '\n'));
+                return (start, Utilities.TrimOne(leftText.Substring(leftLines[start].Start, matchLength), '\n'));
             }
             return null;
         }

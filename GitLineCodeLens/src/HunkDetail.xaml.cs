@@ -113,7 +113,7 @@ namespace GitLineCodeLens
             _model.AvatarSource.Value = null;
             _avatarEmail = null;
         }
-        private string? _currText = string.Empty;
+        private string? _copiedText = string.Empty;
         string? _rightText = string.Empty;
         string? _avatarEmail = "";
         internal HunkDetail(IWpfTextView view, HunkDetailTip tip)
@@ -486,7 +486,7 @@ namespace GitLineCodeLens
         }
         private void HunkDetail_Loaded(object sender, RoutedEventArgs e)
         {
-            _currText = string.Empty;
+            _copiedText = string.Empty;
             UpdateAllAsync();
         }
         private void LoadDiffText()
@@ -707,16 +707,16 @@ namespace GitLineCodeLens
                 // all of them.
                 for (int i = 0; i < leftCount; i++)
                 {
-                    var ele = new System.Windows.Shapes.Rectangle
+                    var dash = new System.Windows.Shapes.Rectangle
                     {
                         Fill = Theme.Instance.ToolTipText,
                         Height = 1,
                         Width = 8
                     };
-                    Canvas.SetLeft(ele, (15 - ele.Width) / 2);
-                    Canvas.SetTop(ele, (LeftContent.LineHeight - ele.Height) / 2 + leftOffsetY);
-                    this.FCanvas.Children.Add(ele);
-                    Panel.SetZIndex(ele, 1);
+                    Canvas.SetLeft(dash, (15 - dash.Width) / 2);
+                    Canvas.SetTop(dash, (LeftContent.LineHeight - dash.Height) / 2 + leftOffsetY);
+                    this.FCanvas.Children.Add(dash);
+                    Panel.SetZIndex(dash, 1);
                     leftOffsetY += LeftContent.LineHeight;
                 }
                 var leftBg = new System.Windows.Shapes.Rectangle
@@ -735,13 +735,13 @@ namespace GitLineCodeLens
             {
                 for (int i = 0; i < rightCount; i++)
                 {
-                    var ele = new System.Windows.Shapes.Rectangle
+                    var dash = new System.Windows.Shapes.Rectangle
                     {
                         Fill = Theme.Instance.ToolTipText,
                         Height = 1,
                         Width = 8
                     };
-                    var ele2 = new System.Windows.Shapes.Rectangle
+                    var bar = new System.Windows.Shapes.Rectangle
                     {
                         Fill = Theme.Instance.ToolTipText,
                         Height = 8,
@@ -749,26 +749,26 @@ namespace GitLineCodeLens
                     };
                     // New-line markers start below the old block, each dash crossed by a vertical
                     // bar to form a plus sign.
-                    Canvas.SetTop(ele, (RightContent.LineHeight - ele.Height) / 2 + leftOffsetY + rightOffsetY);
-                    Canvas.SetLeft(ele, (15 - ele.Width) / 2);
-                    Canvas.SetTop(ele2, (RightContent.LineHeight - ele2.Height) / 2 + leftOffsetY + rightOffsetY);
-                    Canvas.SetLeft(ele2, (15 - ele2.Width) / 2);
+                    Canvas.SetTop(dash, (RightContent.LineHeight - dash.Height) / 2 + leftOffsetY + rightOffsetY);
+                    Canvas.SetLeft(dash, (15 - dash.Width) / 2);
+                    Canvas.SetTop(bar, (RightContent.LineHeight - bar.Height) / 2 + leftOffsetY + rightOffsetY);
+                    Canvas.SetLeft(bar, (15 - bar.Width) / 2);
 
-                    this.FCanvas.Children.Add(ele);
-                    this.FCanvas.Children.Add(ele2);
-                    Panel.SetZIndex(ele, 1);
-                    Panel.SetZIndex(ele2, 1);
+                    this.FCanvas.Children.Add(dash);
+                    this.FCanvas.Children.Add(bar);
+                    Panel.SetZIndex(dash, 1);
+                    Panel.SetZIndex(bar, 1);
                     rightOffsetY += RightContent.LineHeight;
                 }
-                var leftBg = new System.Windows.Shapes.Rectangle
+                var rightBg = new System.Windows.Shapes.Rectangle
                 {
                     Fill = Theme.Instance.AddWord,
                     Height = rightOffsetY,
                     Width = 15
                 };
-                Canvas.SetTop(leftBg, leftOffsetY);
-                Canvas.SetLeft(leftBg, 0);
-                this.FCanvas.Children.Add(leftBg);
+                Canvas.SetTop(rightBg, leftOffsetY);
+                Canvas.SetLeft(rightBg, 0);
+                this.FCanvas.Children.Add(rightBg);
             }
 
 
@@ -860,7 +860,7 @@ namespace GitLineCodeLens
             }
         }
 
-        private void Replicated(object sender, MouseButtonEventArgs e)
+        private void CopyText(object sender, MouseButtonEventArgs e)
         {
             if (e.RightButton == MouseButtonState.Pressed)
             {
@@ -876,9 +876,9 @@ namespace GitLineCodeLens
                         );
                     // Repeating a copy of the same value skips the clipboard and status bar
                     // update.
-                    if (_currText != str)
+                    if (_copiedText != str)
                     {
-                        _currText = str;
+                        _copiedText = str;
                         Clipboard.SetDataObject(str);
                         vsStatusbar.Value.SetText("\"" + Utilities.SubStr(str, 30, "...") + "\"" + VSPackage.Replicated);
                     }

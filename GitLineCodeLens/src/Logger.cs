@@ -18,16 +18,15 @@ namespace GitLineCodeLens
     {
         private string GetPath()
         {
-            string ld = Path.Combine(Path.GetTempPath(), "GitLineCodeLens");
+            string folder = Path.Combine(Path.GetTempPath(), "GitLineCodeLens");
 
-            if (!Directory.Exists(ld))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(ld);
+                Directory.CreateDirectory(folder);
             }
 
             // The name is a fresh Guid per instance, so each Logger writes its own file.
-            string n = _name + ".log";
-            return Path.Combine(ld, n);
+            return Path.Combine(folder, _name + ".log");
         }
         
         public StreamWriter GetWriter()

@@ -381,20 +381,20 @@ namespace GitLineCodeLens
         {
             // A date in the future gives a negative span and falls into the seconds branch as a
             // negative count.
-            var timer = DateTime.Now - date;
-            if (timer.TotalSeconds < 60)
+            var elapsed = DateTime.Now - date;
+            if (elapsed.TotalSeconds < 60)
             {
-                return string.Format(VSPackage.NSecondsAgo, ((int)timer.TotalSeconds).ToString());
+                return string.Format(VSPackage.NSecondsAgo, ((int)elapsed.TotalSeconds).ToString());
             }
-            if (timer.TotalMinutes < 60)
+            if (elapsed.TotalMinutes < 60)
             {
-                return string.Format(VSPackage.NMinutesAgo, ((int)timer.TotalMinutes).ToString());
+                return string.Format(VSPackage.NMinutesAgo, ((int)elapsed.TotalMinutes).ToString());
             }
             // Under 12 hours a count of hours is shown, even if the date was yesterday. Today and
             // Yesterday are only reached beyond that.
-            if (timer.TotalHours < 12)
+            if (elapsed.TotalHours < 12)
             {
-                return string.Format(VSPackage.NHoursAgo, ((int)timer.TotalHours).ToString());
+                return string.Format(VSPackage.NHoursAgo, ((int)elapsed.TotalHours).ToString());
             }
             if (date.Date == DateTime.Today)
             {
@@ -408,7 +408,7 @@ namespace GitLineCodeLens
             // days and 5 hours gives 20.
             if (DateTime.Now.AddMonths(-1) < date)
             {
-                return string.Format(VSPackage.NDayAgo, ((int)timer.TotalDays).ToString());
+                return string.Format(VSPackage.NDayAgo, ((int)elapsed.TotalDays).ToString());
             }
             if (DateTime.Now.AddMonths(-12) < date)
             {
@@ -494,10 +494,10 @@ namespace GitLineCodeLens
             IVsColorTheme colorTheme = null;
             // EditorAppearance is looked up by reflection. When the property is missing or is not
             // a Guid, the editor theme columns are left out.
-            var framePropertyinfo = service.GetType().GetProperty("EditorAppearance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-            if (framePropertyinfo != null)
+            var editorAppearanceProperty = service.GetType().GetProperty("EditorAppearance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            if (editorAppearanceProperty != null)
             {
-                var value = framePropertyinfo.GetValue(service);
+                var value = editorAppearanceProperty.GetValue(service);
                 if (value is Guid editorThemeId)
                 {
                     colorTheme = service.Themes.GetThemeFromId(editorThemeId);

@@ -41,8 +41,8 @@ namespace GitLineCodeLens.Controls {
             var items = new List<HunkDetailItem>();
             // When every earlier hunk shares one commit, the whole content goes to one item under
             // the first hunk.
-            var _gp = hunks.Select((r) => r.Commit.SHA).Distinct().Count();
-            if (_gp == 1) {
+            var commitCount = hunks.Select((r) => r.Commit.SHA).Distinct().Count();
+            if (commitCount == 1) {
                 var n = new HunkDetailItem {
                     NextItem = item,
                     Content = content,
@@ -62,9 +62,9 @@ namespace GitLineCodeLens.Controls {
                 while (sr.Peek() != -1) {
                     var line = sr.ReadLine();
                     // Lines past the end of the hunk list are skipped, but they are still counted.
-                    var c = hunks.ElementAtOrDefault(i);
-                    if (c != null) {
-                        if (newItem?.Hunk?.Commit.SHA != c.Commit.SHA) {
+                    var hunk = hunks.ElementAtOrDefault(i);
+                    if (hunk != null) {
+                        if (newItem?.Hunk?.Commit.SHA != hunk.Commit.SHA) {
                             if (newItem != null) {
                                 newItem.Content = sb.ToString();
                                 sb.Clear();
@@ -74,7 +74,7 @@ namespace GitLineCodeLens.Controls {
                             sb.Append(line);
                             newItem = new HunkDetailItem {
                                 NextItem = item,
-                                Hunk = c
+                                Hunk = hunk
                             };
                         }
                         else {

@@ -54,9 +54,9 @@ namespace GitLineCodeLens.Extensions
             return rect;
         }
 
-        public static Rect GetLineEndBounds(this IWpfTextView view, int num)
+        public static Rect GetLineEndBounds(this IWpfTextView view, int lineNumber)
         {
-            var textSnapshotLine = view.TextSnapshot.GetLineFromLineNumber(num);
+            var textSnapshotLine = view.TextSnapshot.GetLineFromLineNumber(lineNumber);
             return GetLineEndBounds(view, textSnapshotLine);
         }
 

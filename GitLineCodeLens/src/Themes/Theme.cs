@@ -131,11 +131,11 @@ namespace GitLineCodeLens.Themes
             // Light or dark is judged from the final tooltip text colour. Light text implies a
             // dark background, which gets a faint white overlay and a stronger shadow.
             var vsColor = (System.Windows.Media.Color)Instance.ToolTipText;
-            var IsLight = ImageThemingUtilities.IsLight(vsColor);
-            Instance.Markdown.SetValue(IsLight ? Color.FromArgb(50, 255, 255, 255) : Color.FromArgb(25, 0, 0, 0));
+            var isLight = ImageThemingUtilities.IsLight(vsColor);
+            Instance.Markdown.SetValue(isLight ? Color.FromArgb(50, 255, 255, 255) : Color.FromArgb(25, 0, 0, 0));
             Instance.MarkdownCode.SetValue(vsColor);
 
-            Instance.ToolTipShadowOpacity.SetValue(IsLight ? 0.2588 : 0.1412);
+            Instance.ToolTipShadowOpacity.SetValue(isLight ? 0.2588 : 0.1412);
         }
 
         /// <summary>
@@ -146,18 +146,18 @@ namespace GitLineCodeLens.Themes
         {
             Microsoft.VisualStudio.Shell.ThreadHelper.ThrowIfNotOnUIThread(nameof(Update2026));
 
-            var Color = Utilities.FromHexColor(Utilities.Options.InlineBlameTextColor);
+            var textColor = Utilities.FromHexColor(Utilities.Options.InlineBlameTextColor);
             // As in Update, a user text colour suppresses the theme colour. That colour was
             // already applied there.
-            if (Color == null)
+            if (textColor == null)
                 service.EditorUpdate(Instance.IndicatorText, EditorOverrideColors.PopupSubtleText); // Editor.PopupSubtleText
 
             // ToolTips
             service.EditorUpdate(Instance.ToolTip, ShellColors.SolidBackgroundFillTertiary);
             // The tool-window text colour serves as the fallback when the tooltip "Plain Text" key
             // yields nothing.
-            var TextColor = service.GetEditorColor(EnvironmentColors.ToolWindowTextColorKey);
-            service.EditorUpdate(Instance.ToolTipText, ToolTipsColors.PlainText, TextColor); // ToolTips.PlainText
+            var toolWindowTextColor = service.GetEditorColor(EnvironmentColors.ToolWindowTextColorKey);
+            service.EditorUpdate(Instance.ToolTipText, ToolTipsColors.PlainText, toolWindowTextColor); // ToolTips.PlainText
             service.EditorUpdate(Instance.ToolTipBorder, ShellColors.SurfaceStrokeFlyout);
             service.EditorUpdate(Instance.ToolTipShadow, ShellColors.ShadowFlyout);
             service.Update(Instance.ToolTipHyperlinkText, EditorOverrideColors.PopupHyperlink);

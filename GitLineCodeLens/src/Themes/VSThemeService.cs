@@ -88,10 +88,10 @@ namespace GitLineCodeLens.Themes
 
         public Color? GetThemeColor(ThemeResourceKey key, Color? defaultValue = null)
         {
-            var Color = VSColorTheme.GetThemedColor(key);
+            var color = VSColorTheme.GetThemedColor(key);
             // An RGB of zero counts as "not found" only when a default is supplied, so a genuinely
             // black colour with a default is checked against the current theme once more.
-            if ((Color.B | Color.R | Color.G) == 0 && defaultValue != null)
+            if ((color.B | color.R | color.G) == 0 && defaultValue != null)
             {
                 var result = _themeService.CurrentTheme.GetColor(key);
                 if (result == null)
@@ -104,7 +104,7 @@ namespace GitLineCodeLens.Themes
                 }
             }
             // With no default, black or an unresolved key is returned as is, including its alpha.
-            return System.Windows.Media.Color.FromArgb(Color.A, Color.R, Color.G, Color.B);
+            return Color.FromArgb(color.A, color.R, color.G, color.B);
         }
     }
 }
