@@ -37,7 +37,7 @@ namespace GitLineCodeLens.Models
 
         public ModelProperty<bool> IgnoreTrimWhiteSpace => GetProperty<ModelProperty<bool>>();
 
-        public Color2Property TextColor => GetProperty<Color2Property>();
+        public NullableColorProperty TextColor => GetProperty<NullableColorProperty>();
 
         private void OnlyUpdate(GeneralOptions options)
         {

@@ -9,9 +9,9 @@ namespace GitLineCodeLens.Properties
     /// Nullable colour property: asking for a Color gives the raw nullable value, so null passes
     /// through instead of becoming Transparent.
     /// </summary>
-    internal class Color2Property : ModelProperty<Color?>, IModelPropertyConverter
+    internal class NullableColorProperty : ModelProperty<Color?>, IModelPropertyConverter
     {
-        public Color2Property(IModel parent, string name) : base(parent, name)
+        public NullableColorProperty(IModel parent, string name) : base(parent, name)
         {
 
         }
@@ -19,7 +19,7 @@ namespace GitLineCodeLens.Properties
         /// <summary>
         /// A null colour gives a null brush, not a transparent one.
         /// </summary>
-        public static implicit operator SolidColorBrush(Color2Property val)
+        public static implicit operator SolidColorBrush(NullableColorProperty val)
         {
             Color? value = val.GetValue<Color?>();
 
