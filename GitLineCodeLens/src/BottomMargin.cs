@@ -286,6 +286,6 @@ namespace GitLineCodeLens
         /// null.
         /// </summary>
         public ITextViewMargin GetTextViewMargin(string marginName)
-            => string.Equals(marginName, MarginName, StringComparison.OrdinalIgnoreCase) ? this : (ITextViewMargin)null;
+            => string.Equals(marginName, MarginName, StringComparison.OrdinalIgnoreCase) ? this : null;
     }
 }

@@ -20,12 +20,12 @@ namespace GitLineCodeLens.Controls {
         }
 
         public Visibility AvatarVisibility {
-            get => (Visibility)_model.AvatarVisibility;
+            get => _model.AvatarVisibility.Value;
             set => _model.AvatarVisibility.Value = value;
         }
 
         public double LineSpace {
-            get => (double)_model.LineSpace;
+            get => _model.LineSpace.Value;
             set => _model.LineSpace.Value = value;
         }
 
@@ -50,7 +50,7 @@ namespace GitLineCodeLens.Controls {
                         return CurrentHunk == null && Utilities.Options.HideUncommitInformation;
                     }
                 }
-                return (true);
+                return true;
             }
         }
 
@@ -74,7 +74,7 @@ namespace GitLineCodeLens.Controls {
             DoubleAnimation animation = new DoubleAnimation {
                 From = 0,
                 To = width,
-                Duration = TimeSpan.FromMilliseconds(125),
+                Duration = TimeSpan.FromMilliseconds(Utilities.AnimationDuration),
                 FillBehavior = FillBehavior.HoldEnd
             };
             // Clearing the running animation first lets the new one start again from zero instead

@@ -21,7 +21,7 @@ namespace GitLineCodeLens.Converters
                 return null;
             }
 
-            byte[] bytes = (value as byte[]);
+            byte[] bytes = value as byte[];
             if (bytes != null)
             {
                 using (var stream = new MemoryStream(bytes))

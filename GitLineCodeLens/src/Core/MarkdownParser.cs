@@ -66,13 +66,13 @@ namespace GitLineCodeLens.Core
                             var k = m.Result("${k}");
                             if (b == @"\")
                             {
-                                sb.Append(m.Result("${k}"));
+                                sb.Append(k);
                             }
                             else
                             {
                                 // Code span content is trimmed, while escaped characters keep
                                 // their text as is.
-                                sb.Append(m.Result("${k}").Trim());
+                                sb.Append(k.Trim());
                             }
                         }
                         if (i < lineText.Length)
@@ -127,11 +127,11 @@ namespace GitLineCodeLens.Core
                             var k = m.Result("${k}");
                             if (b == @"\")
                             {
-                                inlineCollection.Add(new Run(m.Result("${k}")));
+                                inlineCollection.Add(new Run(k));
                             }
                             else
                             {
-                                inlineCollection.Add(GetInlineUI(m.Result("${k}").Trim()));
+                                inlineCollection.Add(GetInlineUI(k.Trim()));
                             }
                         }
                         if (i < lineText.Length)
@@ -325,7 +325,7 @@ namespace GitLineCodeLens.Core
                 TextWrapping = TextWrapping.NoWrap,
                 Text = text,
                 FontSize = 11,
-                Foreground = (SolidColorBrush)Theme.Instance.MarkdownCode,
+                Foreground = Theme.Instance.MarkdownCode,
                 LineStackingStrategy = LineStackingStrategy.BlockLineHeight,
                 VerticalAlignment = VerticalAlignment.Center,
                 LineHeight = 14
@@ -337,7 +337,7 @@ namespace GitLineCodeLens.Core
                 Child = textblock,
                 Margin = new Thickness(2, 0, 2, 0),
                 ClipToBounds = true,
-                Background = (SolidColorBrush)Theme.Instance.Markdown,
+                Background = Theme.Instance.Markdown,
                 CornerRadius = new CornerRadius(4, 4, 4, 4)
             };
             var inline = new InlineUIContainer()

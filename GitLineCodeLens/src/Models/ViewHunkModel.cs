@@ -53,7 +53,7 @@ namespace GitLineCodeLens.Models
             {
                 _delayRefresh = false;
                 // A 17 ms delay merges fast line changes into one fetch.
-                _changedTimer.Interval = 17;
+                _changedTimer.Interval = Utilities.Interval;
                 _changedTimer.Enabled = true;
             }
         }
@@ -139,7 +139,7 @@ namespace GitLineCodeLens.Models
 
                 // Listeners update the line at once; the blame data follows after the debounce.
                 UpdateLine(LineActions.LineNumber);
-                _changedTimer.Interval = 17;
+                _changedTimer.Interval = Utilities.Interval;
                 _changedTimer.Enabled = true;
             }
         }
@@ -153,7 +153,7 @@ namespace GitLineCodeLens.Models
             // sees.
             if (_view.VisualElement.IsVisible)
             {
-                _changedTimer.Interval = 17;
+                _changedTimer.Interval = Utilities.Interval;
                 _changedTimer.Enabled = true;
             }
             else

@@ -19,7 +19,7 @@ namespace GitLineCodeLens.Options
         public BaseOptionPage()
         {
             // Blocks during construction until the copy is loaded from the settings store.
-            _model = (BaseOptionModel<T>)(ThreadHelper.JoinableTaskFactory.Run(BaseOptionModel<T>.CreateAsync));
+            _model = ThreadHelper.JoinableTaskFactory.Run(BaseOptionModel<T>.CreateAsync);
         }
 
         /// <summary>

@@ -18,8 +18,6 @@ namespace GitLineCodeLens.Properties
 
         object IModelPropertyConverter.Convert(Type targetType)
         {
-            byte[] value = GetValue<byte[]>();
-
             if (targetType == typeof(byte[]))
                 return Value;
 
