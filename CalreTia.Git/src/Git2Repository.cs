@@ -28,7 +28,7 @@ namespace CalreTia.Git
             _root = repository.Info.WorkingDirectory.Replace(Path.DirectorySeparatorChar, '/').TrimEnd('/');
             // Config, head and remote address are computed on first use and cached until Refresh
             // resets them.
-            _config = new SafeLazy<GitConfig>(GitConfig);
+            _config = new SafeLazy<GitConfig>(GetConfig);
             _head = new SafeLazy<GitHead>(GetHead);
             _remoteUrl = new SafeLazy<string>(GetRemoteUrl);
         }
@@ -125,7 +125,7 @@ namespace CalreTia.Git
         /// Returns the first parent whose tree holds the file, following a rename recorded between
         /// that parent and the commit; null for a root commit or a null commit.
         /// </summary>
-        private Nullable<(Commit Commit, string Path)> GetParentCommit(Commit commit, string path)
+        private (Commit Commit, string Path)? GetParentCommit(Commit commit, string path)
         {
             path = Utilities.GetRelativePath(path, _root);
             if (commit is not null)
@@ -198,7 +198,7 @@ namespace CalreTia.Git
         public GitHead GetHead()
         {
             if (_repo.Head.Tip is null) return null;
-            GitHead git = new GitHead
+            return new GitHead
             {
                 Author = new GitSignature()
                 {
@@ -210,7 +210,6 @@ namespace CalreTia.Git
                 CommitSHA = _repo.Head.Tip.Sha,
                 Message = _repo.Head.Tip.Message
             };
-            return git;
         }
 
         public Dictionary<string, string> GetRemotes()
@@ -218,8 +217,7 @@ namespace CalreTia.Git
             Dictionary<string, string> remotes = new Dictionary<string, string>();
             // The null-conditional does not protect the loop: a null Network would still make
             // foreach throw.
-            var rs = _repo.Network?.Remotes;
-            foreach (var remote in rs)
+            foreach (var remote in _repo.Network?.Remotes)
             {
                 remotes[remote.Name] = remote.Url;
             }
@@ -287,7 +285,7 @@ namespace CalreTia.Git
             }
         }
 
-        public GitConfig GitConfig()
+        public GitConfig GetConfig()
         {
             return new GitConfig
             {

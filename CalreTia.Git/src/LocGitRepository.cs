@@ -75,7 +75,7 @@ namespace CalreTia.Git
         public LocGitRepository(string rootPath)
         {
             _rootPath = rootPath;
-            _config = new SafeLazy<GitConfig>(GitConfig);
+            _config = new SafeLazy<GitConfig>(GetConfig);
             _head = new SafeLazy<GitHead>(GetHead);
             _remoteUrl = new SafeLazy<string>(GetRemoteUrl);
         }
@@ -124,10 +124,10 @@ namespace CalreTia.Git
 
         public string GetFullname(string filePath)
         {
-            var (status, root) = CommandFile("ls-files --full-name", filePath);
+            var (status, name) = CommandFile("ls-files --full-name", filePath);
             if (status)
             {
-                return root.TrimEnd();
+                return name.TrimEnd();
             }
             return null;
         }
@@ -242,7 +242,7 @@ namespace CalreTia.Git
             _remoteUrl.Reset();
         }
 
-        public GitConfig GitConfig()
+        public GitConfig GetConfig()
         {
             var (status, text) = ExecuteCommand("config user.name", _rootPath);
             GitConfig config = new GitConfig();
@@ -299,7 +299,7 @@ namespace CalreTia.Git
             try
             {
                 Dictionary<string, (GitSignature Author, GitSignature Committer, GitCommit Commit, GitCommit Previous)>
-                    dic = new Dictionary<string, (GitSignature, GitSignature, GitCommit, GitCommit)>();
+                    commits = new Dictionary<string, (GitSignature, GitSignature, GitCommit, GitCommit)>();
                 List<GitLineHunk> blameLines = new List<GitLineHunk>();
                 using (var reader = new StringReader(text))
                 {
@@ -321,7 +321,7 @@ namespace CalreTia.Git
 
                             // Porcelain output gives the full header block only on a commit's
                             // first appearance, so later lines reuse the cached values.
-                            if (dic.TryGetValue(sha, out var value))
+                            if (commits.TryGetValue(sha, out var value))
                             {
                                 blameLine.Author = value.Author;
                                 blameLine.Commit = value.Commit;
@@ -332,8 +332,8 @@ namespace CalreTia.Git
                             {
                                 // Header lines are read in the fixed porcelain order: author, then
                                 // committer, summary, optional previous or boundary, filename.
-                                blameLine.Author = Utilities.ReaderSignature(reader);
-                                blameLine.Committer = Utilities.ReaderSignature(reader);
+                                blameLine.Author = Utilities.ReadSignature(reader);
+                                blameLine.Committer = Utilities.ReadSignature(reader);
                                 blameLine.Commit = new GitCommit(this)
                                 {
                                     SHA = sha,
@@ -360,7 +360,7 @@ namespace CalreTia.Git
                                 }
 
                                 blameLine.Commit.FileName = Utilities.LineSplit(tag)?.Item2;
-                                dic.Add(sha, (blameLine.Author, blameLine.Committer, blameLine.Commit, blameLine.Previous));
+                                commits.Add(sha, (blameLine.Author, blameLine.Committer, blameLine.Commit, blameLine.Previous));
                             }
 
                             // Skips the tab-prefixed content line that ends every record.

@@ -62,7 +62,7 @@ namespace CalreTia.Git
         /// <summary>
         /// 解析
         /// </summary>
-        public static GitSignature ReaderSignature(StringReader reader)
+        public static GitSignature ReadSignature(StringReader reader)
         {
             var signature = new GitSignature();
             var line = LineSplit(reader.ReadLine());
@@ -74,14 +74,14 @@ namespace CalreTia.Git
             line = LineSplit(reader.ReadLine());
             if (line?.Item1 is "author-time" or "committer-time")
             {
-                var tLine = LineSplit(reader.ReadLine());
-                if (tLine?.Item1 is "committer-tz" or "author-tz")
+                var zoneLine = LineSplit(reader.ReadLine());
+                if (zoneLine?.Item1 is "committer-tz" or "author-tz")
                 {
                     // The Unix seconds are moved to the given offset, for example 0 with "+0800"
                     // gives 1970-01-01 08:00 +08:00.
                     signature.When = DateTimeOffset
                         .FromUnixTimeSeconds(long.Parse(line.Value.Item2.Trim()))
-                        .ToOffset(ParseTimezoneOffset(tLine.Value.Item2.Trim()));
+                        .ToOffset(ParseTimezoneOffset(zoneLine.Value.Item2.Trim()));
                 }
             }
             else if (line?.Item1 is "author-date" or "committer-date")
@@ -105,24 +105,24 @@ namespace CalreTia.Git
                     var line = reader.ReadLine();
                     if (line?.Length == 40)
                     {
-                        var gitHeader = new GitHead
+                        var head = new GitHead
                         {
                             CommitSHA = line
                         };
-                        var tLine = LineSplit(reader.ReadLine());
-                        if (tLine?.Item1 is "branch")
+                        var branchLine = LineSplit(reader.ReadLine());
+                        if (branchLine?.Item1 is "branch")
                         {
-                            gitHeader.BranchName = tLine?.Item2.Split(',')?.FirstOrDefault();
+                            head.BranchName = branchLine?.Item2.Split(',')?.FirstOrDefault();
                             // Removes the first 8 characters of the first comma-separated name; a
                             // name of 8 characters or fewer becomes empty.
-                            if (gitHeader.BranchName?.Length > 8) gitHeader.BranchName = gitHeader.BranchName.Substring(8);
-                            else gitHeader.BranchName = "";
+                            if (head.BranchName?.Length > 8) head.BranchName = head.BranchName.Substring(8);
+                            else head.BranchName = "";
                         }
-                        gitHeader.Author = ReaderSignature(reader);
+                        head.Author = ReadSignature(reader);
                         // Everything after the signature lines is taken as the message, with
                         // trailing line breaks removed.
-                        gitHeader.Message = reader.ReadToEnd()?.TrimEnd('\r', '\n');
-                        return gitHeader;
+                        head.Message = reader.ReadToEnd()?.TrimEnd('\r', '\n');
+                        return head;
                     }
                 }
                 return null;

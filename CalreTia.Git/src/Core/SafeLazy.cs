@@ -35,8 +35,7 @@ namespace CalreTia.Git.Core
             try
             {
                 // Checked again under the lock so only one thread runs the factory per cycle.
-                var v = Volatile.Read(ref _valueCreated);
-                if (v) return _value;
+                if (Volatile.Read(ref _valueCreated)) return _value;
                 _value = _valueFactory();
                 _valueCreated = true;
             }
