@@ -168,20 +168,20 @@ namespace GitLineCodeLens
             }
             Microsoft.VisualStudio.PlatformUI.VSColorTheme.ThemeChanged += this.VSColorTheme_ThemeChanged;
 
-            if (await srv!.GetServiceAsync(typeof(DTE)) is DTE dTE)
+            if (await srv!.GetServiceAsync(typeof(DTE)) is DTE dte)
             {
-                var vs = dTE.Version;
+                var version = dte.Version;
                 // Takes the major number from the version string, so "17.0" gives 17. A null or
                 // unparsable version leaves Utilities.Version unchanged.
-                if (int.TryParse(vs?.Split('.').FirstOrDefault() ?? "", out var v))
+                if (int.TryParse(version?.Split('.').FirstOrDefault() ?? "", out var v))
                 {
                     Utilities.Version = v;
                 }
                 // VersionStr is built from the application name, edition and version, for example
                 // "Name Edition/17.0".
-                if (dTE.Application is not null)
+                if (dte.Application is not null)
                 {
-                    Utilities.VersionStr = $"{dTE.Application.Name} {dTE.Application.Edition}/{dTE.Application.Version}";
+                    Utilities.VersionStr = $"{dte.Application.Name} {dte.Application.Edition}/{dte.Application.Version}";
                 }
             }
             // ThemeChanged fires only on later changes, so the current theme is applied once here

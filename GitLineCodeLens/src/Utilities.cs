@@ -190,7 +190,7 @@ namespace GitLineCodeLens
                         value = hunk.Author.Email != email ? hunk.Author.Name : VSPackage.You;
                         break;
                     case "Age":
-                        value = Utilities.GetDay(hunk.Author.When.LocalDateTime);
+                        value = Utilities.GetAge(hunk.Author.When.LocalDateTime);
                         break;
                     case "Message":
                         value = MarkdownParser.ParseCode(hunk.Commit.Summary)?.TrimEnd('\n');
@@ -377,7 +377,7 @@ namespace GitLineCodeLens
             return brush;
         }
 
-        public static string GetDay(DateTime date)
+        public static string GetAge(DateTime date)
         {
             // A date in the future gives a negative span and falls into the seconds branch as a
             // negative count.

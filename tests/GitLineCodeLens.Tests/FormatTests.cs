@@ -40,20 +40,20 @@ public class FormatTests
     }
 
     [Fact]
-    public void GetDay_GivesOneTextPerBand()
+    public void GetAge_GivesOneTextPerBand()
     {
         var now = DateTime.Now;
-        Assert.Equal("10 seconds ago", Utilities.GetDay(now.AddSeconds(-10)));
-        Assert.Equal("5 minutes ago", Utilities.GetDay(now.AddMinutes(-5).AddSeconds(-1)));
-        Assert.Equal("3 hours ago", Utilities.GetDay(now.AddHours(-3).AddSeconds(-1)));
+        Assert.Equal("10 seconds ago", Utilities.GetAge(now.AddSeconds(-10)));
+        Assert.Equal("5 minutes ago", Utilities.GetAge(now.AddMinutes(-5).AddSeconds(-1)));
+        Assert.Equal("3 hours ago", Utilities.GetAge(now.AddHours(-3).AddSeconds(-1)));
         // Today is only reached past 12 hours, so only in the afternoon.
         if (now.Hour >= 12)
-            Assert.Equal("today", Utilities.GetDay(DateTime.Today));
-        Assert.Equal("yesterday", Utilities.GetDay(DateTime.Today.AddDays(-1)));
-        Assert.Equal("5 days ago", Utilities.GetDay(now.AddDays(-5)));
-        Assert.Equal("3 months ago", Utilities.GetDay(now.AddMonths(-3)));
-        Assert.Equal("2 years ago", Utilities.GetDay(now.AddYears(-2)));
-        Assert.Equal("long ago", Utilities.GetDay(now.AddYears(-60)));
+            Assert.Equal("today", Utilities.GetAge(DateTime.Today));
+        Assert.Equal("yesterday", Utilities.GetAge(DateTime.Today.AddDays(-1)));
+        Assert.Equal("5 days ago", Utilities.GetAge(now.AddDays(-5)));
+        Assert.Equal("3 months ago", Utilities.GetAge(now.AddMonths(-3)));
+        Assert.Equal("2 years ago", Utilities.GetAge(now.AddYears(-2)));
+        Assert.Equal("long ago", Utilities.GetAge(now.AddYears(-60)));
     }
 
     [Fact]
