@@ -57,7 +57,7 @@ namespace CalreTia.Git
             // Upper bound of zero-based final lines; a hunk starting at 10 with 3 lines gives 13,
             // so lines 0 to 12 are scanned.
             int max = hunks.Max(r => r.FinalStartLineNumber + r.LineCount);
-            Dictionary<string, (GitSignature, GitSignature, GitCommit, GitCommit)> commits = new Dictionary<string, (GitSignature, GitSignature, GitCommit, GitCommit)>();
+            Dictionary<string, (GitSignature Author, GitSignature Committer, GitCommit Commit, GitCommit Previous)> commits = new Dictionary<string, (GitSignature, GitSignature, GitCommit, GitCommit)>();
             for (int i = 0; i < max; i++)
             {
                 // Linear search per line, so cost grows with lines times hunks; lines no hunk
@@ -75,10 +75,10 @@ namespace CalreTia.Git
                     // the parent lookup and rename diff run once per commit.
                     if (commits.TryGetValue(sha, out var value))
                     {
-                        blameLine.Committer = value.Item2;
-                        blameLine.Commit = value.Item3;
-                        blameLine.Author = value.Item1;
-                        blameLine.Previous = value.Item4;
+                        blameLine.Committer = value.Committer;
+                        blameLine.Commit = value.Commit;
+                        blameLine.Author = value.Author;
+                        blameLine.Previous = value.Previous;
                     }
                     else
                     {
